@@ -1,6 +1,5 @@
 namespace Ixvera.IFace.Fileexporteri
 {
-    using Ipc2.CSharp;
 
     using System.Xml.Schema;
     using System.Collections.Generic;

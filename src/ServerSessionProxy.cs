@@ -56,7 +56,7 @@ namespace Ixvera.IFace.Fileexporteri
 				Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(13);
 				Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 				Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-				Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION__REMOVE_REF, mConnectionHandler);
+				Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION__REMOVE_REF, mConnectionHandler);
 				Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, mReferenceCount, mConnectionHandler);
 				Ixvera.Proglibs.Ipc2.ByteStream answer = mConnectionHandler.Send(request);
 				mConnectionHandler.Free(answer);
@@ -82,7 +82,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_UNREGISTER, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_UNREGISTER, mConnectionHandler);
 
 			Ixvera.Proglibs.Ipc2.ByteStream answer = mConnectionHandler.Send(request);
 			mConnectionHandler.Free(answer);
@@ -95,7 +95,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_GET_MOUNT_MANAGEMENT, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_GET_MOUNT_MANAGEMENT, mConnectionHandler);
 
 			Ixvera.Proglibs.Ipc2.ByteStream answer = mConnectionHandler.Send(request);
 			// A null answer means the connection dropped; the returned object cannot be decoded
@@ -116,7 +116,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_SEND_EMAIL_REQUEST, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_SEND_EMAIL_REQUEST, mConnectionHandler);
 			EmailContentMarshaller.Encode(request.Writer, email, mConnectionHandler, mBrokers);
 			EmailReplyHandlerMarshaller.Encode(request.Writer, replyHandler, mConnectionHandler, mBrokers);
 
@@ -137,7 +137,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_TEST_EMAIL_SERVER, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_TEST_EMAIL_SERVER, mConnectionHandler);
 			EmailReplyHandlerMarshaller.Encode(request.Writer, replyHandler, mConnectionHandler, mBrokers);
 
 			Ixvera.Proglibs.Ipc2.ByteStream answer = mConnectionHandler.Send(request);
@@ -156,7 +156,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_SEND_FTP_REQUEST, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_SEND_FTP_REQUEST, mConnectionHandler);
 			FtpContentMarshaller.Encode(request.Writer, ftp, mConnectionHandler, mBrokers);
 			FtpReplyHandlerMarshaller.Encode(request.Writer, replyHandler, mConnectionHandler, mBrokers);
 
@@ -173,7 +173,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_TEST_FTP_SERVER, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_TEST_FTP_SERVER, mConnectionHandler);
 			FtpReplyHandlerMarshaller.Encode(request.Writer, replyHandler, mConnectionHandler, mBrokers);
 
 			Ixvera.Proglibs.Ipc2.ByteStream answer = mConnectionHandler.Send(request);
@@ -190,7 +190,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_TEST_WEBDAV_SERVER, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_TEST_WEBDAV_SERVER, mConnectionHandler);
 			WebdavContentMarshaller.Encode(request.Writer, webdav, mConnectionHandler, mBrokers);
 			WebdavReplyHandlerMarshaller.Encode(request.Writer, replyHandler, mConnectionHandler, mBrokers);
 
@@ -208,7 +208,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_SEND_WEBDAV_REQUEST, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_SEND_WEBDAV_REQUEST, mConnectionHandler);
 			WebdavContentMarshaller.Encode(request.Writer, webdav, mConnectionHandler, mBrokers);
 			WebdavReplyHandlerMarshaller.Encode(request.Writer, replyHandler, mConnectionHandler, mBrokers);
 
@@ -231,7 +231,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_NEW_FORWARD_SESSION, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_NEW_FORWARD_SESSION, mConnectionHandler);
 			ForwardSessionSettingMarshaller.Encode(request.Writer, sessionSetting, mConnectionHandler, mBrokers);
 			SessionNotifyMarshaller.Encode(request.Writer, sessionNotify, mConnectionHandler, mBrokers);
 			SessionResultMarshaller.Encode(request.Writer, sessionResult, mConnectionHandler, mBrokers);
@@ -261,7 +261,7 @@ namespace Ixvera.IFace.Fileexporteri
 			Ixvera.Proglibs.Ipc2.ByteStream request = mConnectionHandler.Allocate(size);
 			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, StubId, mConnectionHandler);
 			Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(request.Writer, mModuleId, mConnectionHandler);
-			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVER_SESSION_NEW_SOURCE_ACCESS_SESSION, mConnectionHandler);
+			Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(request.Writer, (int)FunctionID.SERVERSESSION_NEW_SOURCE_ACCESS_SESSION, mConnectionHandler);
 			SourceAccessSessionSettingMarshaller.Encode(request.Writer, sessionSetting, mConnectionHandler, mBrokers);
 			SessionNotifyMarshaller.Encode(request.Writer, sessionNotify, mConnectionHandler, mBrokers);
 			SessionResultMarshaller.Encode(request.Writer, sessionResult, mConnectionHandler, mBrokers);

@@ -1,4 +1,4 @@
-using FunctionID = Ixvera.IFace.Fileexporteri.FunctionId;
+using FunctionID = Ixvera.IFace.Fileexporteri.FunctionID;
 using Ixvera.IFace.Fileexporteri;
 
 namespace Ixvera.IFace.Fileexporteri

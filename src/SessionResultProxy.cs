@@ -1,5 +1,5 @@
 using System;
-using FunctionID = Ixvera.IFace.Fileexporteri.FunctionId;
+using FunctionID = Ixvera.IFace.Fileexporteri.FunctionID;
 
 namespace Ixvera.IFace.Fileexporteri 
 {

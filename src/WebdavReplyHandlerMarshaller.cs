@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using Ixvera.Proglibs.Ipc2;
-using Ixvera.Proglibs.Ipc2.Utils;
 using Ixvera.Proglibs.Dus;
 
 namespace Ixvera.IFace.Fileexporteri
