@@ -240,26 +240,36 @@ namespace Ixvera.Proglibs.Ipc2
         }
 
         /// <summary>
-        /// The message starts with the stub id; the stub reads the rest. An exception out of the
-        /// stub ends the connection.
+        /// An exception out of the stub ends the connection.
         /// </summary>
         private void Dispatch(int call, bool answerAwaited, byte[] payload)
         {
             try
             {
-                var data = new ByteStream(payload);
-                IStub stub = GetStub(IntMarshaller.Decode(data.Reader, this));
-                ByteStream result = stub.Receive(data, this);
+                byte[] answer = Run(payload);
                 if (answerAwaited)
                 {
-                    Write(call, ANSWER, result.Written());
+                    Write(call, ANSWER, answer);
                 }
-                Free(result);
             }
             catch (Exception)
             {
                 Close();
             }
+        }
+
+        /// <summary>
+        /// The message starts with the stub id; the stub reads the rest. Nothing of the call is
+        /// held once its answer is out.
+        /// </summary>
+        private byte[] Run(byte[] payload)
+        {
+            var data = new ByteStream(payload);
+            IStub stub = GetStub(IntMarshaller.Decode(data.Reader, this));
+            ByteStream result = stub.Receive(data, this);
+            byte[] answer = result.Written();
+            Free(result);
+            return answer;
         }
     }
 }

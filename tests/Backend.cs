@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
-using Ixvera.IFace.Fileexporteri;
 using Ixvera.Proglibs.Ipc2;
 using Xunit;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
-using Ixvera.IFace.Fileexporteri;
 using Ixvera.Proglibs.Ipc2;
 using Xunit;
 

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Ixvera.IFace.Fileexporteri;
 using Ixvera.Proglibs.Ipc2;
 using Xunit;
 
