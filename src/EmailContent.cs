@@ -55,15 +55,14 @@ namespace Ixvera.IFace.Fileexporteri
         public override int GetHashCode()
         {
             int hc = 0;
-			// List<T>.GetHashCode is reference-based, so two EmailContent objects with equal
-			// contents usually hash differently even though == holds.
-			if(this.Destination != null) hc ^= this.Destination.GetHashCode();
+			// The lists are hashed by their elements, as == compares them, so equal objects hash alike.
+			if(this.Destination != null) foreach(var tmp in this.Destination) if(tmp != null) hc ^= tmp.GetHashCode();
 			
 			if(this.Subject != null) hc ^= this.Subject.GetHashCode();
 			
 			if(this.Body != null) hc ^= this.Body.GetHashCode();
 			
-			if(this.Attachements != null) hc ^= this.Attachements.GetHashCode();
+			if(this.Attachements != null) foreach(var tmp in this.Attachements) if(tmp != null) hc ^= tmp.GetHashCode();
             
             return hc;
         }

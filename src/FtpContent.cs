@@ -40,9 +40,8 @@ namespace Ixvera.IFace.Fileexporteri
             int hc = 0;
 			if(this.RemoteFolder != null) hc ^= this.RemoteFolder.GetHashCode();
 			
-			// The list hash is reference-based, so it can differ between instances that == treats
-			// as equal.
-			if(this.Ftpfiles != null) hc ^= this.Ftpfiles.GetHashCode();
+			// The files are hashed by value, as == compares them, so equal instances hash alike.
+			if(this.Ftpfiles != null) foreach(var tmp in this.Ftpfiles) if(tmp != null) hc ^= tmp.GetHashCode();
             
             return hc;
         }

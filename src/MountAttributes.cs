@@ -165,9 +165,8 @@ namespace Ixvera.IFace.Fileexporteri
 			}
 			if (Password != null)
 			{
-				// The password is printed as plain text, so this output carries the credential
-				// wherever it is logged.
-				sb.Append("; password="+Password.ToString());
+				// Only the presence of the password is printed, so the credential stays out of logs.
+				sb.Append("; password='***'");
 			}
 			else
 			{

@@ -48,16 +48,22 @@ namespace Ixvera.IFace.Fileexporteri {
         }
 
         /// <summary>
-        /// This uses the lists' reference hashes, while == compares element by element. Two equal
-        /// instances with different list objects can therefore hash differently.
+        /// This hashes the lists' elements, as == compares them element by element, so equal
+        /// instances hash alike.
         /// </summary>
         public override int GetHashCode()
         {
             int hash = 0;
             if (SubKeys != null)
-                hash ^= SubKeys.GetHashCode();
+                foreach (var arraylist_elem in SubKeys)
+                    if (arraylist_elem != null)
+                        hash ^= arraylist_elem.GetHashCode();
             if (Values != null)
-                hash ^= Values.GetHashCode();
+                foreach (var arraylist_elem in Values)
+                    if (arraylist_elem != null)
+                        foreach (var arraylist_elem_1 in arraylist_elem)
+                            if (arraylist_elem_1 != null)
+                                hash ^= arraylist_elem_1.GetHashCode();
             return hash;
         }
 

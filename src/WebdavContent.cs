@@ -47,9 +47,14 @@ namespace Ixvera.IFace.Fileexporteri
 			}
 			if (WebdavFiles != null)
 			{
-				// List hashing is by reference, so two equal instances with distinct lists can
-				// hash differently; keep this in mind before using the type as a dictionary key.
-				myHashCode ^= WebdavFiles.GetHashCode();
+				// The files are hashed by value, as == compares them, so equal instances hash alike.
+				foreach (WebdavFile t in WebdavFiles)
+				{
+					if (t != null)
+					{
+						myHashCode ^= t.GetHashCode();
+					}
+				}
 			}
 
 			return myHashCode;

@@ -92,6 +92,7 @@ namespace Ixvera.IFace.Fileexporteri.Tests
             PossibleValues values = settings.GetPossibleValues("ftp");
             Assert.Equal(new[] { "ftp.mode", "ftp.port" }, values.SubKeys);
             Assert.Equal(new[] { new List<string> { "active", "21" }, new List<string> { "passive", "2121" } }, values.Values);
+            Assert.Contains(values, new HashSet<PossibleValues> { new PossibleValues(values) });
         }
 
         [Fact]
@@ -106,7 +107,7 @@ namespace Ixvera.IFace.Fileexporteri.Tests
             Assert.Equal(plain, mService.Next());
             Assert.Equal(EmailResultValue.Ok, handler.Next());
             session.SendEmailRequest(withFiles, handler);
-            Assert.Equal(withFiles, mService.Next());
+            Assert.Contains(mService.Next(), new HashSet<object> { withFiles });
             Assert.Equal(EmailResultValue.FileTooLarge, handler.Next());
 
             session.TestEmailServer(handler);
@@ -125,7 +126,7 @@ namespace Ixvera.IFace.Fileexporteri.Tests
                 Ftpfiles = { new FtpFile { LocalFilename = "a.pdf", RemoteFilename = "1.pdf" }, new FtpFile { LocalFilename = "b.pdf", RemoteFilename = "2.pdf" } },
             };
             session.SendFtpRequest(ftp, handler);
-            Assert.Equal(ftp, mService.Next());
+            Assert.Contains(mService.Next(), new HashSet<object> { ftp });
             Assert.Equal(FtpResultValue.Ok, handler.Next());
             session.TestFtpServer(handler);
             Assert.Equal(FtpResultValue.UnableToConnect, handler.Next());
@@ -208,6 +209,7 @@ namespace Ixvera.IFace.Fileexporteri.Tests
             Assert.Equal(MountOperationResult.Ok, monitor.Next());
             mounts.UpdateMount(1, full, monitor);
             Assert.Equal(("updated", 1, full, true), observer.Next());
+            Assert.DoesNotContain("secret", full.ToString());
             Assert.Equal(MountOperationResult.Ok, monitor.Next());
             mounts.DeleteMount(1, monitor);
             Assert.Equal(("removed", 1), observer.Next());
