@@ -57,7 +57,7 @@ namespace Ixvera.IFace.Fileexporteri
 
         Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, StubId, mConnectionHandler);
         Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(send.Writer, mModuleId, mConnectionHandler);
-        Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, 1, mConnectionHandler); // function-id
+        Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, (int)FunctionID.FILEEXPORTERSERVICE__REMOVE_REF, mConnectionHandler);
         Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, mReferenceCount, mConnectionHandler);
 
         var data = mConnectionHandler.Send(send, true);
@@ -93,7 +93,7 @@ namespace Ixvera.IFace.Fileexporteri
       var send = mConnectionHandler.Allocate(toSend);
       Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, StubId, mConnectionHandler);
       Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(send.Writer, mModuleId, mConnectionHandler);
-      Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, 2, mConnectionHandler); // function-id
+      Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, (int)FunctionID.FILEEXPORTERSERVICE_REGISTER_CLIENT, mConnectionHandler);
       Ixvera.Proglibs.Ipc2.StringMarshaller.Encode(send.Writer, name, mConnectionHandler);
 
       // Begin_DUS_CS_2_Call_CVerifier
@@ -120,7 +120,7 @@ namespace Ixvera.IFace.Fileexporteri
       var send = mConnectionHandler.Allocate(toSend);
       Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, StubId, mConnectionHandler);
       Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(send.Writer, mModuleId, mConnectionHandler);
-      Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, 3, mConnectionHandler); // function-id
+      Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, (int)FunctionID.FILEEXPORTERSERVICE_GET_SETTINGS_SERVER, mConnectionHandler);
       Ixvera.Proglibs.Ipc2.StringMarshaller.Encode(send.Writer, name, mConnectionHandler);
 
       // Begin_DUS_CS_2_Call_CVerifier

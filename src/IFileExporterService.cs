@@ -370,7 +370,7 @@ namespace Ixvera.IFace.Fileexporteri
       var send = ch.Allocate(9);
       Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, 0, ch);
       Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(send.Writer, 0, ch);
-      Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, 0, ch);
+      Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(send.Writer, (int)FunctionID.FILEEXPORTERSERVICE__CONNECT, ch);
       // The reply holds the root stub id followed by the server version string, in the order the
       // stub's CONNECT case writes them.
       var recv = ch.Send(send, true);

@@ -73,9 +73,8 @@ namespace Ixvera.IFace.Fileexporteri {
                 ByteStream toSend = mConnectionHandler.Allocate(13);
                 IntMarshaller.Encode (toSend.Writer, StubId, mConnectionHandler);
                 ByteMarshaller.Encode (toSend.Writer, mModuleId, mConnectionHandler);
-                // Method id 42 is the remove-reference call. The stub decodes it as
-                // MOUNTMANAGEMENT__REMOVE_REF and reads one int after it.
-                IntMarshaller.Encode (toSend.Writer, 42, mConnectionHandler);
+                // The stub reads one int, the reference count, after the remove-reference id.
+                IntMarshaller.Encode (toSend.Writer, (int)FunctionID.MOUNTMANAGEMENT__REMOVE_REF, mConnectionHandler);
                 IntMarshaller.Encode (toSend.Writer, mReferenceCount, mConnectionHandler);
 
                 // Send data and wait response from target
@@ -114,9 +113,8 @@ namespace Ixvera.IFace.Fileexporteri {
             ByteStream toSend = mConnectionHandler.Allocate(functionSize);
             IntMarshaller.Encode (toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode (toSend.Writer, mModuleId, mConnectionHandler);
-            // Method ids 43 to 50 must match the FunctionID values the stub switches on. The
-            // arguments must be encoded in the same order the stub decodes them.
-            IntMarshaller.Encode (toSend.Writer, 43, mConnectionHandler);
+            // The arguments must be encoded in the same order the stub decodes them.
+            IntMarshaller.Encode (toSend.Writer, (int)FunctionID.MOUNTMANAGEMENT_SUBSCRIBE, mConnectionHandler);
             StringMarshaller.Encode (toSend.Writer, clientName, mConnectionHandler);
             MountNotificationsMarshaller.Encode (toSend.Writer, observer, mConnectionHandler, mBrokers);
 
@@ -142,7 +140,7 @@ namespace Ixvera.IFace.Fileexporteri {
             ByteStream toSend = mConnectionHandler.Allocate(functionSize);
             IntMarshaller.Encode (toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode (toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode (toSend.Writer, 44, mConnectionHandler);
+            IntMarshaller.Encode (toSend.Writer, (int)FunctionID.MOUNTMANAGEMENT_UNSUBSCRIBE, mConnectionHandler);
             MountNotificationsMarshaller.Encode (toSend.Writer, observer, mConnectionHandler, mBrokers);
 
             // Send data and wait response from target
@@ -167,7 +165,7 @@ namespace Ixvera.IFace.Fileexporteri {
             ByteStream toSend = mConnectionHandler.Allocate(functionSize);
             IntMarshaller.Encode (toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode (toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode (toSend.Writer, 45, mConnectionHandler);
+            IntMarshaller.Encode (toSend.Writer, (int)FunctionID.MOUNTMANAGEMENT_ENABLE_MOUNTS, mConnectionHandler);
             MountTypeMarshaller.Encode (toSend.Writer, type, mConnectionHandler);
 
             // Send data and wait response from target
@@ -189,7 +187,7 @@ namespace Ixvera.IFace.Fileexporteri {
             ByteStream toSend = mConnectionHandler.Allocate(functionSize);
             IntMarshaller.Encode (toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode (toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode (toSend.Writer, 46, mConnectionHandler);
+            IntMarshaller.Encode (toSend.Writer, (int)FunctionID.MOUNTMANAGEMENT_ADD_MOUNT, mConnectionHandler);
             MountAttributesMarshaller.Encode (toSend.Writer, mount, mConnectionHandler, mBrokers);
             MountOperationMonitorMarshaller.Encode (toSend.Writer, resultMonitor, mConnectionHandler, mBrokers);
 
@@ -213,7 +211,7 @@ namespace Ixvera.IFace.Fileexporteri {
             ByteStream toSend = mConnectionHandler.Allocate(functionSize);
             IntMarshaller.Encode (toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode (toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode (toSend.Writer, 47, mConnectionHandler);
+            IntMarshaller.Encode (toSend.Writer, (int)FunctionID.MOUNTMANAGEMENT_UPDATE_MOUNT, mConnectionHandler);
             IntMarshaller.Encode (toSend.Writer, mountId, mConnectionHandler);
             MountAttributesMarshaller.Encode (toSend.Writer, mount, mConnectionHandler, mBrokers);
             MountOperationMonitorMarshaller.Encode (toSend.Writer, resultMonitor, mConnectionHandler, mBrokers);
@@ -238,7 +236,7 @@ namespace Ixvera.IFace.Fileexporteri {
             ByteStream toSend = mConnectionHandler.Allocate(functionSize);
             IntMarshaller.Encode (toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode (toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode (toSend.Writer, 48, mConnectionHandler);
+            IntMarshaller.Encode (toSend.Writer, (int)FunctionID.MOUNTMANAGEMENT_DELETE_MOUNT, mConnectionHandler);
             IntMarshaller.Encode (toSend.Writer, mountId, mConnectionHandler);
             MountOperationMonitorMarshaller.Encode (toSend.Writer, resultMonitor, mConnectionHandler, mBrokers);
 
@@ -272,7 +270,7 @@ namespace Ixvera.IFace.Fileexporteri {
             ByteStream toSend = mConnectionHandler.Allocate(functionSize);
             IntMarshaller.Encode (toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode (toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode (toSend.Writer, 49, mConnectionHandler);
+            IntMarshaller.Encode (toSend.Writer, (int)FunctionID.MOUNTMANAGEMENT_WRITE_TO_MOUNT, mConnectionHandler);
             IntMarshaller.Encode (toSend.Writer, mountId, mConnectionHandler);
             StringMarshaller.Encode (toSend.Writer, srcFilePath, mConnectionHandler);
             StringMarshaller.Encode (toSend.Writer, destFileName, mConnectionHandler);
@@ -303,7 +301,7 @@ namespace Ixvera.IFace.Fileexporteri {
             ByteStream toSend = mConnectionHandler.Allocate(functionSize);
             IntMarshaller.Encode (toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode (toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode (toSend.Writer, 50, mConnectionHandler);
+            IntMarshaller.Encode (toSend.Writer, (int)FunctionID.MOUNTMANAGEMENT_DELETE_FILES, mConnectionHandler);
             IntMarshaller.Encode (toSend.Writer, mountId, mConnectionHandler);
             // The list marshaller takes the brokers argument as well, unlike the single-string
             // marshaller.
