@@ -52,7 +52,7 @@ namespace Ixvera.IFace.Fileexporteri
             IForwardSession result = null;
 
             // The id is read before branching so both sides consume 4 bytes.
-            int stubId = (int) data.ReadInt32();
+            int stubId = data.ReadInt32();
             if (!ch.IsServer)
             {
                 // The client keeps one proxy per server stub id, and the factory runs only when
@@ -64,7 +64,7 @@ namespace Ixvera.IFace.Fileexporteri
             }
             else
             {
-                IStub stub = ch.GetStub((int)stubId);
+                IStub stub = ch.GetStub(stubId);
                 // The server maps the id back to its own stub and returns the session instance.
                 result = brokers.Fileexporteri.GetForwardSessionInstance(stub);
             }

@@ -38,7 +38,7 @@ namespace Ixvera.IFace.Fileexporteri {
             this.StubId = stubId;
             this.mConnectionHandler = connectionHandler;
             this.mBrokers = brokers;
-            this.mModuleId = (mConnectionHandler).GetModuleId("fileexporteri");
+            this.mModuleId = mConnectionHandler.GetModuleId("fileexporteri");
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Ixvera.IFace.Fileexporteri {
 
         internal MountManagementStub(object key, int id, ConnectionHandler ch, IInterfaceBrokers brokers, IMountManagement instance) 
         {
-            mModuleId = (ch).GetModuleId("fileexporteri");
+            mModuleId = ch.GetModuleId("fileexporteri");
             Key = key;
             Id = id;
             mConnection = ch;

@@ -52,7 +52,7 @@ namespace Ixvera.IFace.Fileexporteri
             ISessionNotify result = null;
 
             // Read unconditionally so both branches consume 4 bytes.
-            int stubId = (int) data.ReadInt32();
+            int stubId = data.ReadInt32();
             if (ch.IsServer)
             {
                 // One proxy exists per id. The factory runs only on first sight of the id.
@@ -63,7 +63,7 @@ namespace Ixvera.IFace.Fileexporteri
             }
             else
             {
-                IStub stub = ch.GetStub((int)stubId);
+                IStub stub = ch.GetStub(stubId);
                 // The client maps the id back to the stub it created and returns the local
                 // notifier.
                 result = brokers.Fileexporteri.GetSessionNotifyInstance(stub);

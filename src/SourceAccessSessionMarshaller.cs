@@ -52,7 +52,7 @@ namespace Ixvera.IFace.Fileexporteri
             ISourceAccessSession result = null;
 
             // Read before branching so both sides consume 4 bytes.
-            int stubId = (int) data.ReadInt32();
+            int stubId = data.ReadInt32();
             if (!ch.IsServer)
             {
                 // One proxy per id on the client, created only on first decode.
@@ -63,7 +63,7 @@ namespace Ixvera.IFace.Fileexporteri
             }
             else
             {
-                IStub stub = ch.GetStub((int)stubId);
+                IStub stub = ch.GetStub(stubId);
                 // The server resolves the id to its own stub's session instance.
                 result = brokers.Fileexporteri.GetSourceAccessSessionInstance(stub);
             }

@@ -53,7 +53,7 @@ namespace Ixvera.IFace.Fileexporteri
             IWebdavReplyHandler result = null;
 
             // The id is read before branching, so both sides consume exactly 4 bytes.
-            int stubId = (int) data.ReadInt32();
+            int stubId = data.ReadInt32();
             if (ch.IsServer)
             {
                 // One proxy is kept per stub id on the connection. The factory only runs when no
@@ -67,7 +67,7 @@ namespace Ixvera.IFace.Fileexporteri
             {
                 // On the client the id names a stub this side created earlier, and the decode
                 // resolves it back to the local instance.
-                IStub stub = ch.GetStub((int)stubId);
+                IStub stub = ch.GetStub(stubId);
                 result = brokers.Fileexporteri.GetWebdavReplyHandlerInstance(stub);
             }
 
