@@ -63,8 +63,8 @@ namespace Ixvera.IFace.Fileexporteri {
             // The stub id has already been consumed by the caller. The module id is read here only
             // to advance past it; the next int is the method id the proxy wrote.
             ByteMarshaller.Decode(data.Reader, ch);     // Module ID
-            int newMethodId = IntMarshaller.Decode(data.Reader, ch);
-            FunctionID id = (FunctionID)newMethodId;
+            int methodId = IntMarshaller.Decode(data.Reader, ch);
+            FunctionID id = (FunctionID)methodId;
             switch (id)
             {
                 case FunctionID.MOUNTMANAGEMENT__REMOVE_REF:
@@ -183,7 +183,7 @@ namespace Ixvera.IFace.Fileexporteri {
                 default:
                     // An unknown method id is treated as fatal rather than skipped, because the
                     // rest of the message cannot be parsed without knowing its layout.
-                    Ixvera.Proglibs.Dus.Dus.Fatal("Unsupported method: " + newMethodId);
+                    Ixvera.Proglibs.Dus.Dus.Fatal("Unsupported method: " + methodId);
                     break;
             }
             return returnMessage;
